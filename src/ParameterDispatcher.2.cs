@@ -1,0 +1,253 @@
+/*
+ * Loads a function block's XML description from a folder and returns the link attribute of one
+ * named Menu element. It also offers a modal dialog that collects a password. The parser keeps one
+ * XmlDocument and one namespace manager for all lookups. SetXMLPath must run first, and each
+ * lookup then reloads the document for the named block before querying it. The dialog closes
+ * through the DialogResult its buttons set, after which GetPassword reads the typed text.
+ */
+using System;
+using System.Xml;
+using System.Windows.Forms;
+
+namespace ParameterDispatcher
+{
+    public class ParameterXMLParser
+    {
+        /// <summary>
+        /// Shared by both lookups; every call replaces its contents with the newly loaded file.
+        /// </summary>
+        private XmlDocument m_XMLDoc;
+        private string m_XMLFilePath;
+        private XmlNamespaceManager m_namespaceManager;
+
+        public ParameterXMLParser()
+        {
+            m_XMLDoc = new XmlDocument();
+            // With no resolver, Load does not fetch external DTDs or entities referenced by the
+            // file.
+            m_XMLDoc.XmlResolver = null;
+            // Built on the document's name table so that prefixes resolve against the same
+            // atomized names the parser produces.
+            m_namespaceManager = new XmlNamespaceManager(m_XMLDoc.NameTable);
+            // The prefixes bound here are the ones the XPath queries use; "commonSA" must match
+            // the namespace of the Menu elements or the queries find nothing.
+            m_namespaceManager.AddNamespace("df", "http://www.iec.ch/61850/2003/SCL");
+            m_namespaceManager.AddNamespace("xsi", "http://www.w3.org/2001/XMLSchema-instance");
+            m_namespaceManager.AddNamespace("commonSA", "commonSA.dravevio.com");
+           
+        }
+
+        public void SetXMLPath(string xmlPath)
+        {
+            // Lookups join this folder with a backslash and the block name.
+            m_XMLFilePath = xmlPath;
+        }
+
+        /// <summary>
+        /// Returns the link of the function block's 'Group selection' menu.
+        /// </summary>
+        /// <param name="fbName">Name of the function block in question.</param>
+        /// <returns>The link value, or an empty string if the file or the link is not found</returns>
+        public string GetSettingGroupParameter(string fbName)
+        {
+            try
+            {
+                // For folder "C:\FB" and block "X", this loads "C:\FB\X.xml". A missing file
+                // returns an empty string, while other load errors propagate to the caller.
+                m_XMLDoc.Load(m_XMLFilePath + "\\" + fbName + ".xml");
+
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return "";
+            }
+            string xpath = @"//commonSA:Menu[@name='Group selection']/@link";
+            XmlNode xmlNodeFile = null;
+            string pstFilePath = "";
+
+            try
+            {
+                // Returns the first matching attribute in document order; later menus with the
+                // same name are ignored.
+                xmlNodeFile = m_XMLDoc.SelectSingleNode(xpath, m_namespaceManager);
+                if (xmlNodeFile != null)
+                    pstFilePath = xmlNodeFile.Value;
+            }
+            catch (System.Xml.XPath.XPathException e)
+            {
+                // An XPath error is shown to the user, and the empty default is returned.
+                MessageBox.Show(e.Message);
+            }
+            return pstFilePath;
+        }
+
+        /// <summary>
+        /// Returns the link of the function block's 'Active group' menu.
+        /// </summary>
+        /// <param name="fbName">Name of the function block in question.</param>
+        /// <returns>The link value, or an empty string if the file or the link is not found</returns>
+        public string GetActiveSettingGroupParameter(string fbName)
+        {
+            try
+            {
+                // Same path rule and error handling as GetSettingGroupParameter; only the menu
+                // name in the query differs.
+                m_XMLDoc.Load(m_XMLFilePath + "\\" + fbName + ".xml");
+
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                return "";
+            }
+
+            string xpath = @"//commonSA:Menu[@name='Active group']/@link";
+            XmlNode xmlNodeFile = null;
+            string pstFilePath = "";
+
+            try
+            {
+                xmlNodeFile = m_XMLDoc.SelectSingleNode(xpath, m_namespaceManager);
+                if (xmlNodeFile != null)
+                    pstFilePath = xmlNodeFile.Value;
+            }
+            catch (System.Xml.XPath.XPathException e)
+            {
+                MessageBox.Show(e.Message);
+            }
+
+            return pstFilePath;
+        }
+
+    }
+
+    /// <summary>
+    /// Shown with ShowDialog; the caller checks the returned result before reading the password.
+    /// </summary>
+    public class PasswordDialog : System.Windows.Forms.Form
+    {
+        private System.Windows.Forms.TextBox PasswordText;
+        private System.Windows.Forms.Label PasswordErrorInfoLabel;
+        private System.Windows.Forms.PictureBox PasswordErrorPicture;
+        private System.Windows.Forms.Label PasswordGuideLabel;
+        private System.Windows.Forms.Button OK_Button;
+        private System.Windows.Forms.Button Cancel_Button;
+        private System.ComponentModel.Container components = null;
+
+        public PasswordDialog()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        protected override void Dispose( bool disposing )
+        {
+            if ( disposing )
+            {
+                // Stays null unless container-owned components are added, so the check avoids
+                // disposing a null reference.
+                if (components != null) 
+                {
+                    components.Dispose();
+                }
+            }
+
+            base.Dispose( disposing );
+        }
+
+        #region Windows Form Designer generated code
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(PasswordDialog));
+            this.PasswordText = new System.Windows.Forms.TextBox();
+            this.PasswordErrorInfoLabel = new System.Windows.Forms.Label();
+            this.OK_Button = new System.Windows.Forms.Button();
+            this.Cancel_Button = new System.Windows.Forms.Button();
+            this.PasswordErrorPicture = new System.Windows.Forms.PictureBox();
+            this.PasswordGuideLabel = new System.Windows.Forms.Label();
+            ((System.ComponentModel.ISupportInitialize)(this.PasswordErrorPicture)).BeginInit();
+            this.SuspendLayout();
+            // 
+            // PasswordText
+            // 
+            resources.ApplyResources(this.PasswordText, "PasswordText");
+            this.PasswordText.Name = "PasswordText";
+            // 
+            // PasswordErrorInfoLabel
+            // 
+            resources.ApplyResources(this.PasswordErrorInfoLabel, "PasswordErrorInfoLabel");
+            this.PasswordErrorInfoLabel.Name = "PasswordErrorInfoLabel";
+            // 
+            // OK_Button
+            // 
+            resources.ApplyResources(this.OK_Button, "OK_Button");
+            this.OK_Button.Name = "OK_Button";
+            this.OK_Button.Click += new System.EventHandler(this.button1_Click);
+            // 
+            // Cancel_Button
+            // 
+            resources.ApplyResources(this.Cancel_Button, "Cancel_Button");
+            this.Cancel_Button.Name = "Cancel_Button";
+            this.Cancel_Button.Click += new System.EventHandler(this.button2_Click);
+            // 
+            // PasswordErrorPicture
+            // 
+            resources.ApplyResources(this.PasswordErrorPicture, "PasswordErrorPicture");
+            this.PasswordErrorPicture.Name = "PasswordErrorPicture";
+            this.PasswordErrorPicture.TabStop = false;
+            // 
+            // PasswordGuideLabel
+            // 
+            resources.ApplyResources(this.PasswordGuideLabel, "PasswordGuideLabel");
+            this.PasswordGuideLabel.Name = "PasswordGuideLabel";
+            // 
+            // PasswordDialog
+            // 
+            this.AcceptButton = this.OK_Button;
+            resources.ApplyResources(this, "$this");
+            this.Controls.Add(this.PasswordGuideLabel);
+            this.Controls.Add(this.PasswordErrorPicture);
+            this.Controls.Add(this.Cancel_Button);
+            this.Controls.Add(this.OK_Button);
+            this.Controls.Add(this.PasswordErrorInfoLabel);
+            this.Controls.Add(this.PasswordText);
+            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "PasswordDialog";
+            ((System.ComponentModel.ISupportInitialize)(this.PasswordErrorPicture)).EndInit();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+        #endregion
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+            // Setting DialogResult on a modal form closes it, and the value becomes the ShowDialog
+            // return value.
+            this.DialogResult = DialogResult.OK;
+            return;
+        }
+
+        public string GetPassword()
+        {
+            // Still readable after the dialog closes, because the form's controls remain until the
+            // form is disposed.
+            return this.PasswordText.Text;
+        }
+
+        private void button2_Click(object sender, EventArgs e)
+        {
+            // Cancel closes the dialog the same way. The entered text stays readable, and the
+            // returned result tells the caller the input was cancelled.
+            this.DialogResult = DialogResult.Cancel;
+            return;
+        }
+    }
+}
