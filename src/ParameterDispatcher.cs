@@ -176,6 +176,10 @@ namespace ParameterDispatcher{
 				
 				while (completed){				
 					string passParameter = GetPasswordParameter();			
+					if(passParameter.Equals( "")) {
+						communicationWrapper.EndSession();
+						throw new BeginSessionCancelledException();
+					}
 					parameterDescriptions[0] = new PCMParameterDescription(passParameter, password);	
 					mre.Reset();
 					communicationWrapper.RetryCount = 5;
