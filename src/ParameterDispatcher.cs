@@ -392,7 +392,7 @@ namespace ParameterDispatcher{
 
 		private string GetIEDPassword(IPCMNavigatorStructureObject nso, bool askPasswordFromUser){		
 			IPCMUserManagement ums = (IPCMUserManagement)nso.Kernel.GetToolDescriptorInstance("UMS");
-			string name1 = "PD - " + ums.GetUserName() + " - Common Settings";
+			string passwordTableName = "PD - " + ums.GetUserName() + " - Common Settings";
 			
 			string password = "";
 			try{
@@ -400,8 +400,8 @@ namespace ParameterDispatcher{
 					password = nso.Dso.GetPropertyValue("PwdOpenSpaParamValue").ToString();
 			}catch{}
 			try{
-				if(password == "" && nso.Dso.HasProperty("IED Password",name1))
-					password = nso.Dso.GetPropertyValue("IED Password",name1).ToString();
+				if(password == "" && nso.Dso.HasProperty("IED Password",passwordTableName))
+					password = nso.Dso.GetPropertyValue("IED Password",passwordTableName).ToString();
 			}catch{}
 
 			if(askPasswordFromUser){
@@ -428,11 +428,11 @@ namespace ParameterDispatcher{
                              {
                                  if (!nso.Dso.HasProperty("PwdOpenSpaParamValue"))
                                  {
-                                     if (!nso.Dso.HasPropertyTable(name1))
-                                         nso.Dso.CreatePropertyTable(name1);
-                                     if (!nso.Dso.HasProperty("IED Password", name1))
-                                         nso.Dso.CreatePropertySpec(new PropertySpec("IED Password", "System.String"), name1);
-                                     nso.Dso.SetPropertyValue("IED Password", name1, password);
+                                     if (!nso.Dso.HasPropertyTable(passwordTableName))
+                                         nso.Dso.CreatePropertyTable(passwordTableName);
+                                     if (!nso.Dso.HasProperty("IED Password", passwordTableName))
+                                         nso.Dso.CreatePropertySpec(new PropertySpec("IED Password", "System.String"), passwordTableName);
+                                     nso.Dso.SetPropertyValue("IED Password", passwordTableName, password);
                                  }
                                  else
                                      nso.Dso.SetPropertyValue("PwdOpenSpaParamValue", iPassword);
@@ -461,12 +461,12 @@ namespace ParameterDispatcher{
 		public PCMVerbCollection GetVerbs(IPCMNavigatorStructureObject nso)
 		{
 			kernel = nso.Kernel;
-			IPCMTool tok = kernel.GetServiceTool("ParameterDataServer");
-			if (tok != null)
+			IPCMTool tool = kernel.GetServiceTool("ParameterDataServer");
+			if (tool != null)
 			{
-				this.iParameterDataServer= (IParameterDataServer)tok;
+				this.iParameterDataServer= (IParameterDataServer)tool;
 			}
-			if (tok == null)
+			if (tool == null)
 			{
 				string error = resourceManager.GetString("dataServerLoadfailure");
 				throw new Exception(error);
@@ -547,9 +547,9 @@ namespace ParameterDispatcher{
 			return "En";
 		}
 	
-		private void SettingGroupVerb_Click(object selectedSg, PCMVerbEventArgs e)
+		private void SettingGroupVerb_Click(object sender, PCMVerbEventArgs e)
 		{
-			if (((PCMVerb)selectedSg).Checked) return;
+			if (((PCMVerb)sender).Checked) return;
 			
 			string attributeName = this.GetSGSelectionAttributeName(e.Nso);
 
@@ -561,7 +561,7 @@ namespace ParameterDispatcher{
 				foreach (ListElement le in p.TypeData.ValueChoice)
 				{					
 					string name = le.Name;
-					if (name.Equals(((PCMVerb)selectedSg).Text))
+					if (name.Equals(((PCMVerb)sender).Text))
 						selectedSG=le.Value;					
 				}
 				PCMParameterDescription[] descriptions = new PCMParameterDescription[]{new PCMParameterDescription(attributeName, selectedSG)};

@@ -61,23 +61,23 @@ namespace ParameterDispatcher
                 return "";
             }
             string xpath = @"//commonSA:Menu[@name='Group selection']/@link";
-            XmlNode xmlNodeFile = null;
-            string pstFilePath = "";
+            XmlNode linkNode = null;
+            string link = "";
 
             try
             {
                 // Returns the first matching attribute in document order; later menus with the
                 // same name are ignored.
-                xmlNodeFile = m_XMLDoc.SelectSingleNode(xpath, m_namespaceManager);
-                if (xmlNodeFile != null)
-                    pstFilePath = xmlNodeFile.Value;
+                linkNode = m_XMLDoc.SelectSingleNode(xpath, m_namespaceManager);
+                if (linkNode != null)
+                    link = linkNode.Value;
             }
             catch (System.Xml.XPath.XPathException e)
             {
                 // An XPath error is shown to the user, and the empty default is returned.
                 MessageBox.Show(e.Message);
             }
-            return pstFilePath;
+            return link;
         }
 
         /// <summary>
@@ -100,21 +100,21 @@ namespace ParameterDispatcher
             }
 
             string xpath = @"//commonSA:Menu[@name='Active group']/@link";
-            XmlNode xmlNodeFile = null;
-            string pstFilePath = "";
+            XmlNode linkNode = null;
+            string link = "";
 
             try
             {
-                xmlNodeFile = m_XMLDoc.SelectSingleNode(xpath, m_namespaceManager);
-                if (xmlNodeFile != null)
-                    pstFilePath = xmlNodeFile.Value;
+                linkNode = m_XMLDoc.SelectSingleNode(xpath, m_namespaceManager);
+                if (linkNode != null)
+                    link = linkNode.Value;
             }
             catch (System.Xml.XPath.XPathException e)
             {
                 MessageBox.Show(e.Message);
             }
 
-            return pstFilePath;
+            return link;
         }
 
     }

@@ -74,13 +74,13 @@ namespace ParameterDispatcher
             // 
             resources.ApplyResources(this.OK_Button, "OK_Button");
             this.OK_Button.Name = "OK_Button";
-            this.OK_Button.Click += new System.EventHandler(this.button1_Click);
+            this.OK_Button.Click += new System.EventHandler(this.OK_Button_Click);
             // 
             // Cancel_Button
             // 
             resources.ApplyResources(this.Cancel_Button, "Cancel_Button");
             this.Cancel_Button.Name = "Cancel_Button";
-            this.Cancel_Button.Click += new System.EventHandler(this.button2_Click);
+            this.Cancel_Button.Click += new System.EventHandler(this.Cancel_Button_Click);
             // 
             // PasswordErrorPicture
             // 
@@ -114,7 +114,7 @@ namespace ParameterDispatcher
         }
         #endregion
 
-        private void button1_Click(object sender, EventArgs e)
+        private void OK_Button_Click(object sender, EventArgs e)
         {
             // Setting DialogResult on a modal form closes it, and the value becomes the ShowDialog
             // return value.
@@ -129,7 +129,7 @@ namespace ParameterDispatcher
             return this.PasswordText.Text;
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void Cancel_Button_Click(object sender, EventArgs e)
         {
             // Cancel closes the dialog the same way. The entered text stays readable, and the
             // returned result tells the caller the input was cancelled.
