@@ -439,7 +439,7 @@ namespace ParameterDispatcher{
                              }
                              catch (Exception)
                              {
-                                 PCMToolMessage m = new PCMToolMessage(resourceManager.GetString("setPassFailed"), Category.Warning, "", nso.Caption);
+                                 new PCMToolMessage(resourceManager.GetString("setPassFailed"), Category.Warning, "", nso.Caption);
                              }
 
                          }
@@ -560,8 +560,7 @@ namespace ParameterDispatcher{
 				object selectedSG = null;
 				foreach (ListElement le in p.TypeData.ValueChoice)
 				{					
-					string name = le.Name;
-					if (name.Equals(((PCMVerb)sender).Text))
+					if (le.Name.Equals(((PCMVerb)sender).Text))
 						selectedSG=le.Value;					
 				}
 				PCMParameterDescription[] descriptions = new PCMParameterDescription[]{new PCMParameterDescription(attributeName, selectedSG)};
@@ -569,7 +568,7 @@ namespace ParameterDispatcher{
 				try{
 					BeginSession(GetParentIEDNso(e.Nso));
 				} 
-				catch (BeginSessionCancelledException bsce){
+				catch (BeginSessionCancelledException){
 				    return;
 				}catch (Exception ex){
 					MessageBox.Show(ex.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -638,7 +637,7 @@ namespace ParameterDispatcher{
 					currentV = le.Name ;
 			}
 
-			foreach(PCMVerb pverb in (ArrayList)((PCMVerb)sender).PCMVerbs){
+			foreach(PCMVerb pverb in ((PCMVerb)sender).PCMVerbs){
 				if(pverb.Text.Equals(currentV))
 					pverb.Checked = true;
 				else
@@ -672,7 +671,7 @@ namespace ParameterDispatcher{
 					try{
 						BeginSession(iedNavigatorStructureObject);
 					} 
-					catch (BeginSessionCancelledException bsce){
+					catch (BeginSessionCancelledException){
 						return;
 					}catch (Exception ex){
 						MessageBox.Show(ex.Message, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
