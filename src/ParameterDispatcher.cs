@@ -606,8 +606,8 @@ namespace ParameterDispatcher{
 					switch(jobStatus){
 						case ParameterJobStatus.Ready:
 							string iedName = GetParentIEDNso(e.Nso).Caption;
-							string askStr2 = resourceManager.GetString("settingGroupChanged") + "[" + iedName + "].";
-							MessageBox.Show(askStr2, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+							string changed = resourceManager.GetString("settingGroupChanged") + "[" + iedName + "].";
+							MessageBox.Show(changed, caption, MessageBoxButtons.OK, MessageBoxIcon.Information);
 							p.SetValue(selectedSG);
 							break;
 						default:
@@ -710,14 +710,14 @@ namespace ParameterDispatcher{
 							case ParameterJobStatus.Ready:
 								break;
 							default:
-								string askStr2 = resourceManager.GetString("storeFailed");
-								MessageBox.Show(askStr2, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+								string failure = resourceManager.GetString("storeFailed");
+								MessageBox.Show(failure, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 								break;
 						}
 					}
 					else{
-						string askStr2 = resourceManager.GetString("storeFailed");
-						MessageBox.Show(askStr2, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+						string failure = resourceManager.GetString("storeFailed");
+						MessageBox.Show(failure, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
 				}
 			}
